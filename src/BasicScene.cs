@@ -843,6 +843,8 @@ public class BasicScene : MonoBehaviour
         // Rebuilding the fluid here discards all velocities, so a caller that wants to keep a
         // velocity field must write it after this call.
         setupScene();
+        // The arrows stand on the grid's cells, so shown ones are placed anew on the rebuilt grid.
+        toggleVelocityField();
     }
     public void windVelocityChange()
     {
@@ -963,7 +965,8 @@ public class BasicScene : MonoBehaviour
     {
         // The two catalogue toggles exclude each other: opening one switches the other off.
         setBackgroundPanelVisibility(backgroundCatalogue.GetComponent<Toggle>().isOn);
-        objectCatalogue.GetComponent<Toggle>().isOn = false;
+        if (backgroundCatalogue.GetComponent<Toggle>().isOn)
+            objectCatalogue.GetComponent<Toggle>().isOn = false;
     }
     private void setBackgroundPanelVisibility(bool visible = false)
     {
@@ -982,7 +985,8 @@ public class BasicScene : MonoBehaviour
     {
         
         setEditPanelVisibility(objectCatalogue.GetComponent<Toggle>().isOn);
-        backgroundCatalogue.GetComponent<Toggle>().isOn = false;
+        if (objectCatalogue.GetComponent<Toggle>().isOn)
+            backgroundCatalogue.GetComponent<Toggle>().isOn = false;
     }
     private void setEditPanelVisibility(bool visible = false) {
         panelEdit.SetActive(visible);
@@ -1254,7 +1258,7 @@ public class BasicScene : MonoBehaviour
                     //set action for sliders
                     actionSelected = ACTION_EDIT_WINDEFFECTOR;
                 }
-                else if (dragAndDropObject != null)
+                if (dragAndDropObject != null)
                 {
                     decolorSelectedObject(dragAndDropObject);
                     dragAndDropObject = null;
