@@ -23,6 +23,7 @@ public class GridTesting : MonoBehaviour
             Debug.Log(mousePosition.ToString());
             int value = grid.GetValue(mousePosition);
             grid.SetValue(mousePosition, value + 5);
+            heatMapVisual.UpdateHeatMapVisual();
         }
     }
 }
