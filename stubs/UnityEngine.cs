@@ -82,7 +82,7 @@ namespace UnityEngine
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 
         /// <summary>The first live active object of that name.</summary>
-        public static GameObject Find(string name) => Live().FirstOrDefault(g => g.name == name);
+        public static GameObject Find(string name) => all.FirstOrDefault(g => g.name == name && !g.destroyed && g.activeSelf);
 
         internal static IEnumerable<GameObject> Live()
         {
