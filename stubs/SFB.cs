@@ -8,14 +8,9 @@ namespace SFB
 {
     public struct ExtensionFilter
     {
-        public string Name;
         public string[] Extensions;
 
-        public ExtensionFilter(string filterName, params string[] filterExtensions)
-        {
-            Name = filterName;
-            Extensions = filterExtensions;
-        }
+        public ExtensionFilter(string filterName, params string[] filterExtensions) => Extensions = filterExtensions;
     }
 
     public static class StandaloneFileBrowser
