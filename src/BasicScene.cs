@@ -786,6 +786,7 @@ public class BasicScene : MonoBehaviour
             we.flowableMaterialValue = GameObject.Find("WindEffectorFlowableSlider").GetComponent<Slider>().value;
 
             visualizeWindEffector(editHighlightedObject, editHighlightedObject.GetComponent<SpriteRenderer>().color.a);
+            PlaceObjectToTopRightCorner(weResize, editHighlightedObject);
             setupFluidObstacles();
         }
     }
@@ -1255,6 +1256,7 @@ public class BasicScene : MonoBehaviour
                     GameObject.Find("WindEffectorWESlider").GetComponent<Slider>().value = we.we;
                     GameObject.Find("WindEffectorFlowableSlider").GetComponent<Slider>().value = we.flowableMaterialValue;
 
+                    PlaceObjectToTopRightCorner(weResize, editHighlightedObject);
                     //set action for sliders
                     actionSelected = ACTION_EDIT_WINDEFFECTOR;
                 }
