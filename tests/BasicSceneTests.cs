@@ -327,16 +327,12 @@ public class BasicSceneTests
     }
 
     [Fact]
-    public void PlaceObjectToTopRightCornerPutsTheTargetOnTheSpritesCorner()
+    public void TheResizeHandleSitsOnTheEditedWindEffectorsTopRightCorner()
     {
-        Load("BasicScene", "frames 1", Mouse(100, 50), "click SpawnWindEffector");
-        var target = Basic.weResize;
-        target.transform.position = new Vector3(0, 0, -2);
+        Load("BasicScene", new[] { "frames 1", Mouse(100, 50), "click SpawnWindEffector", "frames 1" }.With(Click));
+        Near(new Vector3(105, 55), Basic.weResize.transform.position);
 
-        Basic.PlaceObjectToTopRightCorner(target, Find("WindEffector(Clone)"));
-        Near(new Vector3(105, 55, -2), target.transform.position);
-
-        Basic.PlaceObjectToTopRightCorner(target, Find("PanelControls"));
-        Near(new Vector3(105, 55, -2), target.transform.position);
+        Run("slider WindEffectorScaleXSlider 2");
+        Near(new Vector3(110, 55), Basic.weResize.transform.position);
     }
 }
