@@ -165,7 +165,6 @@ public static class Host
             prefab.SetActive(false);
         }
         scene.velocityField = new List<GameObject>();
-        scene.circles = new List<GameObject>();
 
         new GameObject("PanelControls", typeof(RectTransform));
         scene.panelEdit = MakePanel("panelEdit", false);

@@ -64,6 +64,6 @@ static class Scene
         return path;
     }
 
-    public static void Near(Vector3 expected, Vector3 actual, float tolerance = 0.01f) =>
-        Assert.True((expected - actual).magnitude < tolerance, $"expected {expected}, got {actual}");
+    public static void Near(Vector3 expected, Vector3 actual) =>
+        Assert.True(Math.Abs(expected.x - actual.x) + Math.Abs(expected.y - actual.y) + Math.Abs(expected.z - actual.z) < 0.01f, $"expected {expected}, got {actual}");
 }
