@@ -65,8 +65,11 @@ public class FluidSimulation
                 {
                     this.vy[i, j] = 0;
                     this.vx[i, j] = 0;
-                    this.vy[i + 1, j] = 0;
-                    this.vx[i + 1, j] = 0;
+                    if (i + 1 < this.numX)
+                    {
+                        this.vy[i + 1, j] = 0;
+                        this.vx[i + 1, j] = 0;
+                    }
                 }
                 if (this.solids[i, j] > 0)
                 {

@@ -27,6 +27,7 @@ public class RuleTests
         fluid.solids[2, 2] = 0;
         fluid.solids[3, 3] = 0.5;
         fluid.windEfector[1, 4] = 0.003;
+        fluid.solids[fluid.numX - 1, 1] = 0;
 
         fluid.Integrate(1 / 60.0, 0);
 
@@ -34,6 +35,7 @@ public class RuleTests
         Assert.Equal((0.5, 0.5), (fluid.vx[3, 3], fluid.vy[3, 3]));
         Assert.Equal(0.0003, fluid.vy[1, 4], 6);
         Assert.Equal(1.0, fluid.vx[1, 1]);
+        Assert.Equal((0.0, 0.0), (fluid.vx[fluid.numX - 1, 1], fluid.vy[fluid.numX - 1, 1]));
     }
 
     [Fact]
