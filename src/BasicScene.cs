@@ -926,7 +926,7 @@ public class BasicScene : MonoBehaviour
           
             for (int i = 0; i < sceneWindEffectors.Count; i++)
             {
-                visualizeWindEffector(sceneWindEffectors[i], 1);
+                if (sceneWindEffectors[i] != null) visualizeWindEffector(sceneWindEffectors[i], 1);
             }
         }
         else {
@@ -935,7 +935,7 @@ public class BasicScene : MonoBehaviour
 
             for (int i = 0; i < sceneWindEffectors.Count; i++)
             {
-                visualizeWindEffector(sceneWindEffectors[i], 0);
+                if (sceneWindEffectors[i] != null) visualizeWindEffector(sceneWindEffectors[i], 0);
             }
         }
     }

@@ -78,7 +78,10 @@ namespace UnityEngine
         public void SetActive(bool value) => activeSelf = value;
 
         public T AddComponent<T>() where T : Component, new() => Attach(new T());
-        public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
+        /// <summary>As in Unity, asking a destroyed object for a component throws.</summary>
+        public T GetComponent<T>() => destroyed
+            ? throw new MissingReferenceException($"{name} is destroyed: its components can't be had.")
+            : components.OfType<T>().FirstOrDefault();
 
         /// <summary>The first live active object of that name.</summary>
         public static GameObject Find(string name) => all.FirstOrDefault(g => g.name == name && !g.destroyed && g.activeSelf);
@@ -100,6 +103,11 @@ namespace UnityEngine
             component.GetType().GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(component, null);
             return component;
         }
+    }
+
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException(string message) : base(message) { }
     }
 
     public class Component : Object

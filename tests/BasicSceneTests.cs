@@ -153,6 +153,11 @@ public class BasicSceneTests
         Run("press", "frames 1");
         Assert.Null(Find("BrickWall(Clone)"));
         Assert.Equal(1, Fluid.solids[100, 50]);
+
+        // A deleted wind effector stays in the scene's list; leaving edit mode still hides the others.
+        Run(new[] { "release", "frames 1", Mouse(60, 80), "click SpawnWindEffector", Mouse(130, 80), "click SpawnWindEffector",
+            "click removeObject", Mouse(60, 80), "frames 1" }.With(Click).With("toggle toggleEditMode"));
+        Assert.Equal(0f, Tint(All("WindEffector(Clone)").Single()).a);
     }
 
     [Fact]
