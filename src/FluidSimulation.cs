@@ -241,10 +241,8 @@ public class FluidSimulation
     /// </summary>
     public void AdvectVel(double dt)
     {
-        // newVX and newVY are the same arrays as vx and vy here, so later faces read values
-        // already updated in this pass.
-        this.newVX = this.vx;
-        this.newVY = this.vy;
+        Array.Copy(this.vx, this.newVX, this.vx.Length);
+        Array.Copy(this.vy, this.newVY, this.vy.Length);
 
         double h2 = 0.5 * this.h;
 
@@ -290,8 +288,8 @@ public class FluidSimulation
             }
         }
 
-        this.vx = newVX;
-        this.vy = newVY;
+        Array.Copy(this.newVX, this.vx, this.vx.Length);
+        Array.Copy(this.newVY, this.vy, this.vy.Length);
     }
 
     /// <summary>

@@ -57,7 +57,7 @@ public class RuleTests
     }
 
     [Fact]
-    public void AdvectionTracingPastTheBorderSamplesTheBorder()
+    public void AdvectionReadsTheOldFieldAndTracingPastTheBorderSamplesTheBorder()
     {
         var fluid = OpenFluid(4, 4);
         for (int i = 0; i < fluid.numX; i++)
@@ -67,6 +67,16 @@ public class RuleTests
         fluid.AdvectVel(100);
 
         Assert.All(Enumerable.Range(2, fluid.numX - 3), i => Assert.Equal(5, fluid.vx[i, 2]));
+
+        // Each face samples the field as it was before this pass: face 3 traces back half a cell.
+        fluid = OpenFluid(4, 4);
+        for (int i = 0; i < fluid.numX; i++)
+            for (int j = 0; j < fluid.numY; j++)
+                fluid.vx[i, j] = i == 2 ? 3 : 1;
+
+        fluid.AdvectVel(0.005);
+
+        Assert.Equal(2, fluid.vx[3, 2], 6);
     }
 
     [Fact]
