@@ -469,6 +469,7 @@ public class BasicScene : MonoBehaviour
             // Uložíme PNG
             byte[] pngData = st.EncodeToPNG();
             File.WriteAllBytes(spritePath, pngData);
+            Destroy(st);
 
         }
         Debug.Log("Setup uložen do: " + path);
@@ -701,9 +702,13 @@ public class BasicScene : MonoBehaviour
                 {
                     //odbarvi předchozí označený objekt
                     decolorSelectedObject(selectedToBeDeletedObject);
+                    selectedToBeDeletedObject = null;
                     //přiřaď a pobarvi objekt
-                    selectedToBeDeletedObject = collGameObject;
-                    colorSelectedObject(selectedToBeDeletedObject);
+                    if(collGameObject.layer != IgnoreFluidSimulationLayer &&  collGameObject.layer != personLayer)
+                    {
+                        selectedToBeDeletedObject = collGameObject;
+                        colorSelectedObject(selectedToBeDeletedObject);
+                    }
                 }
             }
             else

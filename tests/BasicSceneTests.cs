@@ -154,8 +154,13 @@ public class BasicSceneTests
         Assert.Null(Find("BrickWall(Clone)"));
         Assert.Equal(1, Fluid.solids[100, 50]);
 
+        // Moving from a marked object onto the person unmarks it, and the click deletes neither.
+        Run(new[] { "release", "frames 1", "click SpawnBrickWall", "click removeObject", "frames 1", Mouse(40, 55), "frames 1" }.With(Click));
+        Assert.NotNull(Find("person"));
+        Assert.Equal(1f, Tint(Find("BrickWall(Clone)")).a);
+
         // A deleted wind effector stays in the scene's list; leaving edit mode still hides the others.
-        Run(new[] { "release", "frames 1", Mouse(60, 80), "click SpawnWindEffector", Mouse(130, 80), "click SpawnWindEffector",
+        Run(new[] { Mouse(60, 80), "click SpawnWindEffector", Mouse(130, 80), "click SpawnWindEffector",
             "click removeObject", Mouse(60, 80), "frames 1" }.With(Click).With("toggle toggleEditMode"));
         Assert.Equal(0f, Tint(All("WindEffector(Clone)").Single()).a);
     }
