@@ -49,10 +49,12 @@ public class CanvasSampleOpenFileImage : MonoBehaviour, IPointerDownHandler
 
     private IEnumerator OutputRoutine(string url)
     {
-        var loader = new WWW(url);
-        // Waits for the load to finish before assigning the texture.
-        yield return loader;
-        output.texture = loader.texture;
+        using (var loader = new WWW(url))
+        {
+            // Waits for the load to finish before assigning the texture.
+            yield return loader;
+            output.texture = loader.texture;
+        }
     }
 
     #endregion

@@ -499,10 +499,13 @@ namespace UnityEngine
     }
 
     /// <summary>Reads a file:// URL.</summary>
-    public class WWW
+    public class WWW : IDisposable
     {
         readonly byte[] bytes;
         public WWW(string url) => bytes = File.ReadAllBytes(new Uri(url).LocalPath);
+
+        // The bytes are managed, so there is nothing to release.
+        public void Dispose() { }
 
         public Texture2D texture
         {
