@@ -111,10 +111,10 @@ public class BasicScene : MonoBehaviour
         // Spawning and loading set this to 2. When it reaches 0 the obstacle map is sampled again,
         // so objects created in that earlier frame are included even if the collider queries then
         // did not see them.
-        if (delayedStupFluidObstacles > 0)
+        if (delayedSetupFluidObstacles > 0)
         {
-            delayedStupFluidObstacles--;
-            if (delayedStupFluidObstacles == 0)
+            delayedSetupFluidObstacles--;
+            if (delayedSetupFluidObstacles == 0)
             {
                 setupFluidObstacles();
             }
@@ -570,7 +570,7 @@ public class BasicScene : MonoBehaviour
             //pause simulation
             GameObject.Find("toggleSimulation").GetComponent<Toggle>().isOn = false;
             //give time to show the preffabs...
-            delayedStupFluidObstacles = 2;
+            delayedSetupFluidObstacles = 2;
             showUserMessage("Nacteno");
         }
         catch (System.Exception ex)
@@ -1028,7 +1028,7 @@ public class BasicScene : MonoBehaviour
         //resume simulation
         GameObject.Find("toggleSimulation").GetComponent<Toggle>().isOn = true;
 
-        delayedStupFluidObstacles = 2;
+        delayedSetupFluidObstacles = 2;
     }
     private void addBush(Vector3 bushPosition)
     {
@@ -1047,7 +1047,7 @@ public class BasicScene : MonoBehaviour
         //resume simulation
         GameObject.Find("toggleSimulation").GetComponent<Toggle>().isOn = true;
 
-        delayedStupFluidObstacles = 2;
+        delayedSetupFluidObstacles = 2;
     }
     private void addWall(Vector3 wallPosition)
     {
@@ -1064,7 +1064,7 @@ public class BasicScene : MonoBehaviour
         //resume simulation
         GameObject.Find("toggleSimulation").GetComponent<Toggle>().isOn = true;
 
-        delayedStupFluidObstacles = 2;
+        delayedSetupFluidObstacles = 2;
     }
     private void addLogs(Vector3 logsPosition)
     {
@@ -1081,7 +1081,7 @@ public class BasicScene : MonoBehaviour
         //resume simulation
         GameObject.Find("toggleSimulation").GetComponent<Toggle>().isOn = true;
 
-        delayedStupFluidObstacles = 2;
+        delayedSetupFluidObstacles = 2;
     }
 
     private void addTree(Vector3 treePosition)
@@ -1101,13 +1101,13 @@ public class BasicScene : MonoBehaviour
         //resume simulation
         GameObject.Find("toggleSimulation").GetComponent<Toggle>().isOn = true;
 
-        delayedStupFluidObstacles = 2;
+        delayedSetupFluidObstacles = 2;
     }
 
-    private void addWindEffector(Vector3 treePosition)
+    private void addWindEffector(Vector3 windEffectorPosition)
     {
         GameObject windEffector = Instantiate(windEffectorPrefab);
-        windEffector.transform.position = new Vector3(treePosition.x, treePosition.y, windEffector.transform.position.z);
+        windEffector.transform.position = new Vector3(windEffectorPosition.x, windEffectorPosition.y, windEffector.transform.position.z);
         sceneWindEffectors.Add(windEffector);
     }
     /// <summary>
@@ -1291,9 +1291,9 @@ public class BasicScene : MonoBehaviour
         Bounds bounds = sr.bounds;
 
         // Spočítej pravý horní roh
-        Vector3 bottomLeftCorner = new Vector3(bounds.max.x, bounds.max.y, targetObject.transform.position.z);
+        Vector3 topRightCorner = new Vector3(bounds.max.x, bounds.max.y, targetObject.transform.position.z);
         // Nastav pozici cílového objektu
-        targetObject.transform.position = bottomLeftCorner;
+        targetObject.transform.position = topRightCorner;
     }
 
     /// <summary>
@@ -1603,7 +1603,7 @@ public class BasicScene : MonoBehaviour
 
     private GameObject weToBeResized;
 
-    private int delayedStupFluidObstacles;
+    private int delayedSetupFluidObstacles;
 
     private float userMsgCountdown;
     private const float USER_MSG_DURATION = 3;

@@ -104,15 +104,15 @@ public class FluidSimulation
                     if (this.solids[i, j] == 0)
                         continue;
 
-                    double s = this.solids[i - 1, j];
+                    double sx0 = this.solids[i - 1, j];
                     double sx1 = this.solids[i + 1, j];
                     double sy0 = this.solids[i, j - 1];
                     double sy1 = this.solids[i, j + 1];
 
                     // The outflow is shared only among open neighbours. A cell with none is
                     // skipped to avoid dividing by zero.
-                    double s2 = s + sx1 + sy0 + sy1;
-                    if (s2 == 0)
+                    double sTotal = sx0 + sx1 + sy0 + sy1;
+                    if (sTotal == 0)
                         continue;
 
                     double div = this.vx[i + 1, j] - this.vx[i, j] + this.vy[i, j + 1] - this.vy[i, j];
@@ -120,11 +120,11 @@ public class FluidSimulation
                     // Example: div 0.4 with four open neighbours gives -0.1, times 1.9 gives
                     // -0.19. Each face then shifts by 0.19, which overshoots zero and speeds
                     // convergence.
-                    double p = -div / s2;
+                    double p = -div / sTotal;
                     p *= this.overRelaxation * this.solids[i, j];
                     this.p[i, j] += cp * p;
 
-                    this.vx[i, j] -= s * p;
+                    this.vx[i, j] -= sx0 * p;
                     this.vx[i + 1, j] += sx1 * p;
                     this.vy[i, j] -= sy0 * p;
                     this.vy[i, j + 1] += sy1 * p;
