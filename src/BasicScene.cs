@@ -669,11 +669,11 @@ public class BasicScene : MonoBehaviour
         else
         {
             //This code will break if you set your m_refreshTime to 0, which makes no sense.
-            m_lastFramerate = (float)m_frameCounter / m_timeCounter;
+            m_lastFramerate = m_frameCounter / m_timeCounter;
             m_frameCounter = 0;
             m_timeCounter = 0.0f;
 
-            GameObject.Find("fpsInfo").GetComponent<TMP_Text>().text = System.Math.Round((double)m_lastFramerate, 0).ToString();
+            GameObject.Find("fpsInfo").GetComponent<TMP_Text>().text = System.Math.Round(m_lastFramerate, 0).ToString();
         }
 
     }
@@ -954,17 +954,14 @@ public class BasicScene : MonoBehaviour
         // and 0 hides it otherwise.
         if (we.we > 0)
         {
-            Color originalColor = new Color(1, 1-1*we.we/0.005f, 1 - 1 * we.we / 0.005f, alphaChannel);
-            sr.color = originalColor;
+            sr.color = new Color(1, 1 - we.we / WindEffector.maxWe, 1 - we.we / WindEffector.maxWe, alphaChannel);
         }else if(we.we < 0)
         {
-            Color originalColor = new Color(1 - 1 * (-we.we) / 0.005f, 1 - 1 * (-we.we) / 0.005f, 1, alphaChannel);
-            sr.color = originalColor;
+            sr.color = new Color(1 + we.we / WindEffector.maxWe, 1 + we.we / WindEffector.maxWe, 1, alphaChannel);
         }
         else
         {
-            Color originalColor = new Color(1, 1, 1, alphaChannel); // bílá
-            sr.color = originalColor;
+            sr.color = new Color(1, 1, 1, alphaChannel); // bílá
         }
     }
     public void clickBackroundCatalogue()
@@ -1207,7 +1204,7 @@ public class BasicScene : MonoBehaviour
                 //detect click
                 if (clickDetector == Vector3.zero)
                 {
-                    clickDetector = new Vector3(mousePosition.x, mousePosition.y, mousePosition.z);
+                    clickDetector = mousePosition;
                 }
             }
             //button released

@@ -217,22 +217,20 @@ public class FluidSimulation
     /// </summary>
     public double AvgU(int x, int y)
     {
-        double u = (
+        return (
         this.vx[x, y - 1] +
         this.vx[x, y] +
         this.vx[x + 1, y - 1] +
         this.vx[x + 1, y]) * 0.25;
-        return u;
     }
 
     public double AvgV(int x, int y)
     {
-        double v = (
+        return (
         this.vy[x - 1, y] +
         this.vy[x, y] +
         this.vy[x - 1, y + 1] +
         this.vy[x, y + 1]) * 0.25;
-        return v;
     }
 
     /// <summary>

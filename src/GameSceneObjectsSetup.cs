@@ -42,11 +42,10 @@ public class GameSceneObjectsSetup
     }
 
     public Vector3 getV(int x, int y){
-        Vector3 returnVector = new Vector3(
+        return new Vector3(
             vx[x*numY + y] / precision, 
             vy[x*numY + y] / precision, 
             vz[x*numY + y] / precision);
-        return returnVector;
     }
     
 
