@@ -464,12 +464,12 @@ public class BasicScene : MonoBehaviour
             // same name.
             string spritePath = path + "Png"; // stejný název se suffixem
 
-            var st = GetReadableTexture(tex);
+            var readableTexture = GetReadableTexture(tex);
 
             // Uložíme PNG
-            byte[] pngData = st.EncodeToPNG();
+            byte[] pngData = readableTexture.EncodeToPNG();
             File.WriteAllBytes(spritePath, pngData);
-            Destroy(st);
+            Destroy(readableTexture);
 
         }
         Debug.Log("Setup uložen do: " + path);
